@@ -165,7 +165,7 @@ namespace SquashCompressionStorageEditionInputService
 		{
 			// Files under the "sc" subfolder of Path are never queued, and neither are files
 			// without an image extension. The other handlers apply the same filter.
-			if (e.FullPath.StartsWith(_Path + "\\sc\\") == false && CheckExtension(e.Name) == true)
+			if (e.FullPath.StartsWith(_Path + System.IO.Path.DirectorySeparatorChar + "sc" + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
 			{
 				// A timeout of -1 waits indefinitely.
 				ReaderWriterLock.AcquireWriterLock(-1);
@@ -176,7 +176,7 @@ namespace SquashCompressionStorageEditionInputService
 
 		private void FileSystemWatcher_Created(object sender, FileSystemEventArgs e)
 		{
-			if (e.FullPath.StartsWith(_Path + "\\sc\\") == false && CheckExtension(e.Name) == true)
+			if (e.FullPath.StartsWith(_Path + System.IO.Path.DirectorySeparatorChar + "sc" + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
 			{
 				ReaderWriterLock.AcquireWriterLock(-1);
 				FileSystemEventArgs.Add(e);
@@ -186,7 +186,7 @@ namespace SquashCompressionStorageEditionInputService
 
 		private void FileSystemWatcher_Deleted(object sender, FileSystemEventArgs e)
 		{
-			if (e.FullPath.StartsWith(_Path + "\\sc\\") == false && CheckExtension(e.Name) == true)
+			if (e.FullPath.StartsWith(_Path + System.IO.Path.DirectorySeparatorChar + "sc" + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
 			{
 				ReaderWriterLock.AcquireWriterLock(-1);
 				FileSystemEventArgs.Add(e);
@@ -196,7 +196,7 @@ namespace SquashCompressionStorageEditionInputService
 
 		private void FileSystemWatcher_Renamed(object sender, RenamedEventArgs e)
 		{
-			if (e.FullPath.StartsWith(_Path + "\\sc\\") == false && CheckExtension(e.Name) == true)
+			if (e.FullPath.StartsWith(_Path + System.IO.Path.DirectorySeparatorChar + "sc" + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
 			{
 				ReaderWriterLock.AcquireWriterLock(-1);
 				FileSystemEventArgs.Add(e);
