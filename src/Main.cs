@@ -165,7 +165,7 @@ namespace SquashCompressionStorageEditionInputService
 		{
 			// Files under the "sc" subfolder of Path are never queued, and neither are files
 			// without an image extension. The other handlers apply the same filter.
-			if (e.FullPath.StartsWith(_Path + System.IO.Path.DirectorySeparatorChar + "sc" + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
+			if (e.FullPath.StartsWith(System.IO.Path.Combine(_Path, "sc") + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
 			{
 				// A timeout of -1 waits indefinitely.
 				ReaderWriterLock.AcquireWriterLock(-1);
@@ -176,7 +176,7 @@ namespace SquashCompressionStorageEditionInputService
 
 		private void FileSystemWatcher_Created(object sender, FileSystemEventArgs e)
 		{
-			if (e.FullPath.StartsWith(_Path + System.IO.Path.DirectorySeparatorChar + "sc" + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
+			if (e.FullPath.StartsWith(System.IO.Path.Combine(_Path, "sc") + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
 			{
 				ReaderWriterLock.AcquireWriterLock(-1);
 				FileSystemEventArgs.Add(e);
@@ -186,7 +186,7 @@ namespace SquashCompressionStorageEditionInputService
 
 		private void FileSystemWatcher_Deleted(object sender, FileSystemEventArgs e)
 		{
-			if (e.FullPath.StartsWith(_Path + System.IO.Path.DirectorySeparatorChar + "sc" + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
+			if (e.FullPath.StartsWith(System.IO.Path.Combine(_Path, "sc") + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
 			{
 				ReaderWriterLock.AcquireWriterLock(-1);
 				FileSystemEventArgs.Add(e);
@@ -196,7 +196,7 @@ namespace SquashCompressionStorageEditionInputService
 
 		private void FileSystemWatcher_Renamed(object sender, RenamedEventArgs e)
 		{
-			if (e.FullPath.StartsWith(_Path + System.IO.Path.DirectorySeparatorChar + "sc" + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
+			if (e.FullPath.StartsWith(System.IO.Path.Combine(_Path, "sc") + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
 			{
 				ReaderWriterLock.AcquireWriterLock(-1);
 				FileSystemEventArgs.Add(e);
@@ -255,6 +255,13 @@ namespace SquashCompressionStorageEditionInputService
 						FileSystemEventArgs fileSystemEventArgs = FileSystemEventArgs[0];
 						ReaderWriterLock.ReleaseReaderLock();
 
+						// The event is removed before it is handled, whether or not the licence is
+						// valid and whether or not a native call throws. Events seen while the
+						// licence is invalid are dropped.
+						ReaderWriterLock.AcquireWriterLock(-1);
+						FileSystemEventArgs.RemoveAt(0);
+						ReaderWriterLock.ReleaseWriterLock();
+
 						// The licence is checked for every event, and each check may rewrite the
 						// config file.
 						if (IsValidLicense() == true)
@@ -305,12 +312,6 @@ namespace SquashCompressionStorageEditionInputService
 								OperationsWrapper.Destroy64(pInstance);
 							}
 						}
-
-						// The event is removed whether or not the licence was valid. Events seen
-						// while the licence is invalid are dropped.
-						ReaderWriterLock.AcquireWriterLock(-1);
-						FileSystemEventArgs.RemoveAt(0);
-						ReaderWriterLock.ReleaseWriterLock();
 					}
 				}
 				catch
@@ -528,6 +529,7 @@ namespace SquashCompressionStorageEditionInputService
 		/// </summary>
 		protected override void OnStop()
 		{
+			this.FileSystemWatcher.Dispose();
 			this.IsStopping = true;
 
 			while (this.IsWorkCompleted == false)

@@ -67,6 +67,22 @@ namespace SquashCompressionStorageEditionInputService.Tests
 		}
 
 		[Fact]
+		public void ScIsSkippedWhenPathEndsInASeparator()
+		{
+			Directory.CreateDirectory(System.IO.Path.Combine(this.Watched, "sc"));
+			this.Watched += System.IO.Path.DirectorySeparatorChar;
+			this.Start("", "0", "0");
+
+			this.MoveIn("sc/d.jpg");
+			this.MoveIn("a.jpg");
+
+			Assert.Equal("1", this.WaitForSetting("LCF", "1"));
+			Thread.Sleep(3000);
+			Assert.Equal("1", this.ReadSetting("LCF"));
+			Assert.True(this.Stop());
+		}
+
+		[Fact]
 		public void EachCheckRewritesTheSettingsFromTheLastOne()
 		{
 			this.Start("instance", "5", "3");
