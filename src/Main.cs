@@ -167,8 +167,7 @@ namespace SquashCompressionStorageEditionInputService
 			// without an image extension. The other handlers apply the same filter.
 			if (e.FullPath.StartsWith(System.IO.Path.Combine(_Path, "sc") + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
 			{
-				// A timeout of -1 waits indefinitely.
-				ReaderWriterLock.AcquireWriterLock(-1);
+				ReaderWriterLock.AcquireWriterLock(Timeout.Infinite);
 				FileSystemEventArgs.Add(e);
 				ReaderWriterLock.ReleaseWriterLock();
 			}
@@ -178,7 +177,7 @@ namespace SquashCompressionStorageEditionInputService
 		{
 			if (e.FullPath.StartsWith(System.IO.Path.Combine(_Path, "sc") + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
 			{
-				ReaderWriterLock.AcquireWriterLock(-1);
+				ReaderWriterLock.AcquireWriterLock(Timeout.Infinite);
 				FileSystemEventArgs.Add(e);
 				ReaderWriterLock.ReleaseWriterLock();
 			}
@@ -188,7 +187,7 @@ namespace SquashCompressionStorageEditionInputService
 		{
 			if (e.FullPath.StartsWith(System.IO.Path.Combine(_Path, "sc") + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
 			{
-				ReaderWriterLock.AcquireWriterLock(-1);
+				ReaderWriterLock.AcquireWriterLock(Timeout.Infinite);
 				FileSystemEventArgs.Add(e);
 				ReaderWriterLock.ReleaseWriterLock();
 			}
@@ -198,7 +197,7 @@ namespace SquashCompressionStorageEditionInputService
 		{
 			if (e.FullPath.StartsWith(System.IO.Path.Combine(_Path, "sc") + System.IO.Path.DirectorySeparatorChar) == false && CheckExtension(e.Name) == true)
 			{
-				ReaderWriterLock.AcquireWriterLock(-1);
+				ReaderWriterLock.AcquireWriterLock(Timeout.Infinite);
 				FileSystemEventArgs.Add(e);
 				ReaderWriterLock.ReleaseWriterLock();
 			}
@@ -243,13 +242,13 @@ namespace SquashCompressionStorageEditionInputService
 			{
 				try
 				{
-					ReaderWriterLock.AcquireReaderLock(-1);
+					ReaderWriterLock.AcquireReaderLock(Timeout.Infinite);
 					int count = FileSystemEventArgs.Count;
 					ReaderWriterLock.ReleaseReaderLock();
 
 					for (int i = 0; i < count; ++i)
 					{
-						ReaderWriterLock.AcquireReaderLock(-1);
+						ReaderWriterLock.AcquireReaderLock(Timeout.Infinite);
 						// Index 0 stays the same item until the removal below, because no other
 						// thread removes entries.
 						FileSystemEventArgs fileSystemEventArgs = FileSystemEventArgs[0];
@@ -258,7 +257,7 @@ namespace SquashCompressionStorageEditionInputService
 						// The event is removed before it is handled, whether or not the licence is
 						// valid and whether or not a native call throws. Events seen while the
 						// licence is invalid are dropped.
-						ReaderWriterLock.AcquireWriterLock(-1);
+						ReaderWriterLock.AcquireWriterLock(Timeout.Infinite);
 						FileSystemEventArgs.RemoveAt(0);
 						ReaderWriterLock.ReleaseWriterLock();
 
