@@ -213,11 +213,9 @@ namespace SquashCompressionStorageEditionInputService
 		/// </summary>
 		private bool CheckExtension(string path)
 		{
-			bool checkExtension = false;
-
 			string extension = System.IO.Path.GetExtension(path.ToLower());
 
-			checkExtension = 
+			return
 				string.Compare(extension, ".bmp") == 0 ||
 				string.Compare(extension, ".dcm") == 0 ||
 				string.Compare(extension, ".gif") == 0 ||
@@ -227,8 +225,6 @@ namespace SquashCompressionStorageEditionInputService
 				string.Compare(extension, ".png") == 0 ||
 				string.Compare(extension, ".tif") == 0 ||
 				string.Compare(extension, ".tiff") == 0;
-
-			return checkExtension;
 		}
 
 		/// <summary>
